@@ -36,6 +36,8 @@ namespace VallaLin
         public string Message { get; set; }
     }
 
+    public delegate void LoginSuccessEventHandler(object sender, LoginSuccessEventArgs args);
+
     /// <summary>
     /// Interaction logic for LoginScreen.xaml
     /// </summary>

@@ -1,4 +1,4 @@
-using Common;
+using static VallaLin.Common;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Linq;

@@ -11,13 +11,12 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Microsoft.Win32;
 using Rhino.Commands;
-using Rhino.Runtime;
 using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
 using System.Diagnostics;
 using System.Windows.Ink;
 using System.Reflection;
-using Common;
+using static VallaLin.Common;
 using System.Drawing;
 
 namespace VallaLin
@@ -386,17 +385,17 @@ namespace VallaLin
                         bool? check = (bool?)(((JObject)config)["segmentation_enabled"]);
                         if (check.HasValue)
                         {
-                            Common.Common.show_segmentation_option = check.Value;
+                            Common.show_segmentation_option = check.Value;
                         }
                     }
 
                     if (((JObject)config).ContainsKey("tutorial_url"))
                     {
-                        Common.Common.help_url = ((string)config["tutorial_url"]);
+                        Common.help_url = ((string)config["tutorial_url"]);
                     }
                     if (((JObject)config).ContainsKey("download_url"))
                     {
-                        Common.Common.download_url = ((string)config["download_url"]);
+                        Common.download_url = ((string)config["download_url"]);
                     }
                     rhinoConfig = (JObject)config;
                 }
@@ -438,7 +437,7 @@ namespace VallaLin
             this.screenCaptureAction.AttachToLoginScreen(this.loginWindow);
             this.imageUploadAction.AttachToLoginScreen(this.loginWindow);
 
-            if (Common.Common.show_segmentation_option)
+            if (Common.show_segmentation_option)
             {
                 this.segmentCaptureAction.AttachToLoginScreen(this.loginWindow);
                 this.segmentCaptureAction.Visibility = System.Windows.Visibility.Visible;
@@ -467,7 +466,7 @@ namespace VallaLin
                 string newestVersion = (string)config["version"];
                 string downloadUrl = (string)config["download_url"];
                 if (newestVersion!=null && 
-                    Common.Common.CompareVersion(newestVersion, localVersion) > 0 &&
+                    Common.CompareVersion(newestVersion, localVersion) > 0 &&
                     System.Windows.MessageBox.Show("The newsest version " + newestVersion + 
                     " plugin found, do you want to go to the download page?", "Download Page", System.Windows.MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                 {
@@ -682,17 +681,17 @@ namespace VallaLin
 
         private void buttonHelp_Click(object sender, RoutedEventArgs e)
         {
-            OpenWebPage(Common.Common.help_url);
+            OpenWebPage(Common.help_url);
         }
 
         private void buttonGallery_Click(object sender, RoutedEventArgs e)
         {
-            Process.Start(Common.Common.muse_list_url);
+            Process.Start(Common.muse_list_url);
         }
 
         private void buttonUpgradePlan_Click(object sender, RoutedEventArgs e)
         {
-            Process.Start(Common.Common.upgrade_plan_url);
+            Process.Start(Common.upgrade_plan_url);
         }
 
         private void screenCaptureAction_ActionButtonClick(object sender, RoutedEventArgs e)
@@ -712,7 +711,7 @@ namespace VallaLin
 
         private void generateSegmentAndLinerImages()
         {
-            if (Common.Common.show_segmentation_option)
+            if (Common.show_segmentation_option)
             {
                 Dictionary<string, System.Drawing.Bitmap> captureResults = ScreenCapture.CustomModeCaptureAsBitmaps();
                 this.segmentCaptureAction.Image = captureResults[CustomDisplayModeCapture.SegDiaplayModeName];
@@ -733,7 +732,7 @@ namespace VallaLin
             }
 
             string linearImageURL = null, segmentImageURL = null;
-            if (Common.Common.show_segmentation_option && this.segmentCaptureAction.UploadedImageUrl != null)
+            if (Common.show_segmentation_option && this.segmentCaptureAction.UploadedImageUrl != null)
             {
                 segmentImageURL = this.segmentCaptureAction.UploadedImageUrl;
                 linearImageURL = this.lineartImageUploadedUrl;

@@ -1,6 +1,4 @@
 using Rhino;
-using Rhino.Render;
-using Rhino.Render.ChangeQueue;
 using System;
 using System.Drawing;
 using System.Windows;

@@ -755,8 +755,8 @@ namespace VallaLin
                 this.currentScenePanel.RenderModelApplicationScene,
                 this.sceneSelectorAction.CurrentRenderMode,
                 (string)((ComboBoxItem)this.sceneSelectorAction.comboRenderStyle.SelectedItem).Tag,
-                segmentImageURL,
                 linearImageURL,
+                segmentImageURL,
                 this.loginWindow.userAccessToken
                 );
 

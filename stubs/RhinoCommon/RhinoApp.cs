@@ -96,7 +96,7 @@ namespace Rhino.PlugIns
 
 namespace Rhino.UI
 {
-    public enum PanelType { PerDoc, System }
+    public enum PanelType { System }
 
     /// <summary>Keeps which registered panels are open; the panels themselves (WPF) are not created here.</summary>
     public static class Panels

@@ -170,7 +170,7 @@ namespace Rhino.Input.Custom
         public Input.GetResult Get()
         {
             string answer = RhinoApp.CommandLineWords.Count > 0 ? RhinoApp.CommandLineWords.Dequeue() : null;
-            RhinoApp.WriteLine("{0} ( {1} ): {2}", prompt, string.Join(" ", options), answer);
+            RhinoApp.WriteLine(string.Format("{0} ( {1} ): {2}", prompt, string.Join(" ", options), answer).TrimEnd());
             int index = options.FindIndex(o => string.Equals(o, answer, StringComparison.OrdinalIgnoreCase));
             option = index < 0 ? null : new CommandLineOption(index + 1);
             return option == null ? Input.GetResult.Cancel : Input.GetResult.Option;

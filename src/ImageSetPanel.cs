@@ -185,7 +185,7 @@ namespace VallaLin
         private void RenderImagePanel(ImagePanel image, string task_status, bool task_finished)
         {
             JToken url = ((JObject)image.Tag).GetValue("img_url");
-            if ((url!=null && task_finished) || (!task_finished && url.HasValues))
+            if (url!=null && (task_finished || !string.IsNullOrEmpty((string)url)))
             {
                 image.SetAsReferImageButtonClick += new RoutedEventHandler(Image_SetAsReferImageButtonClick);
                 image.ImageMouseDown += new MouseButtonEventHandler(Image_ImageMouseDown);
@@ -285,7 +285,7 @@ namespace VallaLin
                     taskFinished = task_finished;
                 }
 
-                newImagePanel = CreateImagePanelForPanelSet(obj, _width, i, ref task_status, ref task_finished);
+                newImagePanel = CreateImagePanelForPanelSet(obj, _width, gridImageSet.Children.Count, ref task_status, ref task_finished);
 
                 RenderImagePanel(newImagePanel, task_status, task_finished);
 
@@ -433,6 +433,14 @@ namespace VallaLin
             {
                 return;
             }
+            foreach (ImagePanel image in gridImageSet.Children)
+            {
+                if (image.Image == null)
+                {
+                    System.Windows.MessageBox.Show("Waiting pictures to load.");
+                    return;
+                }
+            }
 
             System.Windows.Forms.FolderBrowserDialog dialog = new System.Windows.Forms.FolderBrowserDialog();
             dialog.Description = "Please select a path";
@@ -448,9 +456,10 @@ namespace VallaLin
                         image.Image.Save(filename, ImageFormat.Png);
                     }
                 }
-                catch(InvalidOperationException)
+                catch(Exception ex)
                 {
-                    // ignore
+                    System.Windows.MessageBox.Show("Save failed: " + ex.Message);
+                    return;
                 }
                 System.Windows.MessageBox.Show("Successfully Saved");
                 Rhino.RhinoApp.WriteLine("[IxleZo Scene Render] -----Successfully Saved----- ");

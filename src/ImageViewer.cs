@@ -28,9 +28,13 @@ namespace VallaLin
                 int count = imageSetPanel.gridImageSet.Children.Count;
                 if (count > 0 && currentIndex >= 0 && currentIndex < count)
                 {
-                    ImageBrush imageBrush = new ImageBrush(RequestUtils.BitmapToBitmapImage(((ImagePanel)imageSetPanel.gridImageSet.Children[currentIndex]).Image));
-                    imageBrush.Stretch = Stretch.UniformToFill;
-                    this.mainBorder.Background = imageBrush;
+                    System.Drawing.Bitmap image = ((ImagePanel)imageSetPanel.gridImageSet.Children[currentIndex]).Image;
+                    if (image != null)
+                    {
+                        ImageBrush imageBrush = new ImageBrush(RequestUtils.BitmapToBitmapImage(image));
+                        imageBrush.Stretch = Stretch.UniformToFill;
+                        this.mainBorder.Background = imageBrush;
+                    }
                     this.buttonLeft.Visibility = currentIndex > 0 ? Visibility.Visible : Visibility.Hidden;
                     this.buttonRight.Visibility = currentIndex < count - 1 ? Visibility.Visible : Visibility.Hidden;
                 }

@@ -207,7 +207,15 @@ namespace VallaLin
                 if (dialog.ShowDialog() == Forms.DialogResult.OK)
                 {
                     var path = dialog.SelectedPath + "/" + Guid.NewGuid().ToString() + "_generated.png";
-                    Image.Save(path, Drawing.Imaging.ImageFormat.Png);
+                    try
+                    {
+                        Image.Save(path, Drawing.Imaging.ImageFormat.Png);
+                    }
+                    catch (Exception ex)
+                    {
+                        MessageBox.Show("Save failed: " + ex.Message);
+                        return;
+                    }
 
                     MessageBox.Show("Successfully Saved");
                     Rhino.RhinoApp.WriteLine("[IxleZo Scene Render] -----Successfully Saved----- ");

@@ -30,7 +30,7 @@ namespace VallaLin
         {
             get
             {
-                if (_activeViewCapture == null)
+                if (_activeViewCapture == null || _activeViewCapture.doc != RhinoDoc.ActiveDoc)
                 {
                     _activeViewCapture = new CustomDisplayModeCapture(RhinoDoc.ActiveDoc);
                 }
@@ -318,11 +318,12 @@ namespace VallaLin
             if (resulst_stream == null) return null;
 
             FileInfo file = new FileInfo(Path.Combine(Path.Combine(Path.GetTempPath(), Assembly.GetExecutingAssembly().GetName().Name), name));
-            if (file.Exists) { return file.FullName; }
+            if (file.Exists) { resulst_stream.Dispose(); return file.FullName; }
             else
             {
                 if (!file.Directory.Exists) { file.Directory.Create(); }
             }
+            using (resulst_stream)
             using (FileStream fileStream = File.Create(file.FullName))
             {
                 resulst_stream.Seek(0, SeekOrigin.Begin);

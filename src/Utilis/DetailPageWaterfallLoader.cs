@@ -52,7 +52,7 @@ namespace VallaLin
                     loaded.Add(jo);
                     if (jo.ContainsKey("task"))
                     {
-                        JObject task = (JObject)jo.GetValue("task");
+                        JObject task = jo.GetValue("task") as JObject;
                         if (task != null && task.ContainsKey("render_mode_argument"))
                         {
                             JToken render_mode_argument = task.GetValue("render_mode_argument");

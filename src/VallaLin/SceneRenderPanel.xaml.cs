@@ -544,7 +544,7 @@ namespace VallaLin
 
                 List<JObject> currentList = new List<JObject>();
                 string prevTaskId = null, currentTaskId = null;
-                JObject currentTask = null;
+                JObject currentTask = null, prevTask = null;
 
                 foreach (JObject item in this.waterfallLoader.next())
                 {
@@ -552,7 +552,7 @@ namespace VallaLin
                     currentTask = ((JObject)item.GetValue("task"));
                     if (prevTaskId == null || prevTaskId != currentTaskId)
                     {
-                        bool task_finished = IsCurrentTaskFinished(currentTask);
+                        bool task_finished = IsCurrentTaskFinished(prevTask);
                         if (!task_finished)
                         {
                             all_tasks_are_finished = false;
@@ -564,12 +564,13 @@ namespace VallaLin
                         }
                         else
                         {
-                            this.GenerateImageSetPanel(currentList, currentTask, task_finished);
+                            this.GenerateImageSetPanel(currentList, prevTask, task_finished);
                         }
                         currentList = new List<JObject>();
                         lastTaskId = currentTaskId;
                     }
                     prevTaskId = currentTaskId;
+                    prevTask = currentTask;
                     currentList.Add(item);
                     DispatcherHelper.DoEvents();
                 }
@@ -728,7 +729,11 @@ namespace VallaLin
             int seed = -1;
             if (this.moreSettingsAction.buttonUseFixRandomNumber.IsChecked.Value)
             {
-                seed = int.Parse(this.moreSettingsAction.textboxSeed.Text);
+                if (!int.TryParse(this.moreSettingsAction.textboxSeed.Text, out seed))
+                {
+                    System.Windows.MessageBox.Show("Please enter a whole number as the seed.");
+                    return;
+                }
             }
 
             string linearImageURL = null, segmentImageURL = null;

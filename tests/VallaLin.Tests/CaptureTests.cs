@@ -54,6 +54,12 @@ namespace VallaLin.Tests
                 Assert.Equal(name, mode.EnglishName);
                 DisplayModeDescription.DeleteDisplayMode(mode.Id);
             }
+
+            RhinoDoc opened = new RhinoDoc();
+            opened.Layers.Add("Misc", Color.Green);
+            RhinoDoc.ActiveDoc = opened;
+            Bitmap openedSeg = ScreenCapture.CustomModeCaptureAsBitmaps()[CustomDisplayModeCapture.SegDiaplayModeName];
+            Assert.Equal(Color.Green.ToArgb(), Band(openedSeg, 0, 1).ToArgb());
         }
 
         [Fact]

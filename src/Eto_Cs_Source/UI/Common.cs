@@ -47,8 +47,9 @@ namespace VallaLin
                 {
                     //Dispatcher already processing.
                 }
-                catch (System.Exception)
+                catch (System.Exception ex)
                 {
+                    Rhino.RhinoApp.WriteLine("[IxleZo Scene Render] " + ex.Message);
                 }
             }
  

@@ -509,11 +509,12 @@ namespace VallaLin
         public static Bitmap GetBitmapFromUrl(string url)
         {
             HttpWebRequest req = RequestUtils.HttpRequest(url, "GET");
-            HttpWebResponse res = (HttpWebResponse)req.GetResponse();
-            Stream stream = res.GetResponseStream();
-            Image img = Image.FromStream(stream);
-            stream.Close();
-            return new Bitmap(img);
+            using (HttpWebResponse res = (HttpWebResponse)req.GetResponse())
+            using (Stream stream = res.GetResponseStream())
+            using (Image img = Image.FromStream(stream))
+            {
+                return new Bitmap(img);
+            }
         }
         
         /// <summary>
@@ -540,7 +541,10 @@ namespace VallaLin
             try
             {
                 stream = new MemoryStream(Bytes);
-                return new Bitmap((Image)new Bitmap((Stream)stream));
+                using (Bitmap streamBitmap = new Bitmap((Stream)stream))
+                {
+                    return new Bitmap((Image)streamBitmap);
+                }
             }
             catch (ArgumentNullException ex)
             {
@@ -573,7 +577,10 @@ namespace VallaLin
                 ms.Close();
                 return bytes;
             }
-            catch (Exception) { }
+            catch (Exception ex)
+            {
+                RhinoApp.WriteLine("[IxleZo Scene Render] " + ex.Message);
+            }
             return null;
         }
         

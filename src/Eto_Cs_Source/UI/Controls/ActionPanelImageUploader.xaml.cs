@@ -116,6 +116,7 @@ namespace VallaLin
             set
             {
                 image = value;
+                uploaded_url = null; // 在切换图片时，需要把之前上传的图片url失效掉
                 if (image != null)
                 {
                     string file_name = Guid.NewGuid().ToString("N")+".png";

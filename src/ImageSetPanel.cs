@@ -98,10 +98,10 @@ namespace VallaLin
             }
             else if (this.Parent != null && typeof(StackPanel).IsInstanceOfType(this.Parent))
             {
-                StackPanel _p = (StackPanel)this.Parent;
-                if (_p.ActualWidth > 0)
+                StackPanel parentPanel = (StackPanel)this.Parent;
+                if (parentPanel.ActualWidth > 0)
                 {
-                    _width = _p.ActualWidth / 4-20;
+                    _width = parentPanel.ActualWidth / 4-20;
                 }
             }
             
@@ -225,10 +225,10 @@ namespace VallaLin
                     }
                     else if (this.Parent != null && typeof(StackPanel).IsInstanceOfType(this.Parent))
                     {
-                        StackPanel _p = (StackPanel)this.Parent;
-                        if (_p.ActualWidth > 0)
+                        StackPanel parentPanel = (StackPanel)this.Parent;
+                        if (parentPanel.ActualWidth > 0)
                         {
-                            _width = _p.ActualWidth / 4-20;
+                            _width = parentPanel.ActualWidth / 4-20;
                         }
                     }
 
@@ -265,10 +265,10 @@ namespace VallaLin
             }
             else if (this.Parent != null && typeof(StackPanel).IsInstanceOfType(this.Parent))
             {
-                StackPanel _p = (StackPanel)this.Parent;
-                if (_p.ActualWidth > 0)
+                StackPanel parentPanel = (StackPanel)this.Parent;
+                if (parentPanel.ActualWidth > 0)
                 {
-                    _width = _p.ActualWidth / 4-20;
+                    _width = parentPanel.ActualWidth / 4-20;
                 }
             }
             ImagePanel newImagePanel = null;

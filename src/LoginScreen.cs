@@ -63,7 +63,7 @@ namespace VallaLin
             }
         }
 
-        private void Button_Send_Sms_Click(object sender, RoutedEventArgs e)
+        private void buttonSignUp_Click(object sender, RoutedEventArgs e)
         {
             System.Diagnostics.Process.Start(Common.sign_up_url);
         }
@@ -81,7 +81,7 @@ namespace VallaLin
                 this.checkboxAgreement.Focus();
                 return;
             }
-            JObject response = RequestUtils.EmailLogin(this.textboxMobile.Text, this.textboxSmsCode.Password);
+            JObject response = RequestUtils.EmailLogin(this.textboxEmail.Text, this.textboxPassword.Password);
             if (response != null && response.ContainsKey("access_token") && response["access_token"]!=null)
             {
                 this.userAccessToken = response.Value<string>("access_token");

@@ -47,9 +47,9 @@ namespace VallaLin
                 imageBorder.Background = defaultBackground;
                 _image_url = value;
                 _image = RequestUtils.GetBitmapImageFromUrl(_image_url);
-                ImageBrush image = new ImageBrush(_image);
-                image.Stretch = Stretch.UniformToFill;
-                imageBorder.Background = image;
+                ImageBrush brush = new ImageBrush(_image);
+                brush.Stretch = Stretch.UniformToFill;
+                imageBorder.Background = brush;
             }
             get
             {
@@ -116,16 +116,16 @@ namespace VallaLin
                 if (_config.ContainsKey("enabled") && (bool)_config["enabled"] && (bool)_config["rhino_enabled"])
                 {
                     ImageUrl = (string)_config["cover_image"];
-                    string[] paparames = ((string)_config["name"]).Split('(');
-                    if (paparames.Length > 0)
+                    string[] nameParts = ((string)_config["name"]).Split('(');
+                    if (nameParts.Length > 0)
                     {
-                        SceneTitle = paparames[0];
-                        textSceneTitle.ToolTip = paparames[0];
-                        if (paparames.Length > 1)
+                        SceneTitle = nameParts[0];
+                        textSceneTitle.ToolTip = nameParts[0];
+                        if (nameParts.Length > 1)
                         {
-                            string[] temps = paparames[1].Split(')');
-                            SceneSubtitle = temps[0];
-                            textSceneSubTitle.ToolTip = temps[0];
+                            string[] subtitleParts = nameParts[1].Split(')');
+                            SceneSubtitle = subtitleParts[0];
+                            textSceneSubTitle.ToolTip = subtitleParts[0];
                         }
                     }
                     DefaultPrompt = (string)_config["default_prompt"];

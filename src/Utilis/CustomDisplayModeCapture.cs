@@ -165,15 +165,15 @@ namespace VallaLin
         /// <param name="layers"></param>
         private void ModifyLayerColorByADE20K(LayerTable layers)
         {
-            SemanticSegmentationClass[] ss = SemanticSegmentationConfig.Instance.SegClasses;
-            if (ss == null) return;
+            SemanticSegmentationClass[] segClasses = SemanticSegmentationConfig.Instance.SegClasses;
+            if (segClasses == null) return;
             for (int i = 0; i < layers.Count; i++)
             {
                 var layer = layers[i];
 
-                var matched = ss.FirstOrDefault(s =>
+                var matched = segClasses.FirstOrDefault(s =>
                     s.MatchKeys.Any(key => string.Equals(layer.Name, key, StringComparison.OrdinalIgnoreCase))) ??
-                    ss.FirstOrDefault(s =>
+                    segClasses.FirstOrDefault(s =>
                         s.MatchKeys.Any(key => layer.Name.IndexOf(key, StringComparison.OrdinalIgnoreCase) >= 0));
 
                 if (matched != null)

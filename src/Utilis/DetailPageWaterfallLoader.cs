@@ -26,15 +26,15 @@ namespace VallaLin
         private List<JObject> showing = new List<JObject>();
         private JArray LoadFromServer()
         {
-            JObject result_array = RequestUtils.ArtworkDetailPage(loginWindow.userAccessToken, this.currentLoadingPageNumber, this.loadingPageSize);
-            if (result_array != null && result_array.ContainsKey("list"))
+            JObject result_page = RequestUtils.ArtworkDetailPage(loginWindow.userAccessToken, this.currentLoadingPageNumber, this.loadingPageSize);
+            if (result_page != null && result_page.ContainsKey("list"))
             {
                 currentLoadingPageNumber++;
-                if (result_array.ContainsKey("total"))
+                if (result_page.ContainsKey("total"))
                 {
-                    totalWanted = (int)result_array["total"];
+                    totalWanted = (int)result_page["total"];
                 }
-                return (JArray)result_array["list"];
+                return (JArray)result_page["list"];
             }
             return null;
         }

@@ -99,7 +99,7 @@ namespace VallaLin
             this.loginWindow.userAccessToken = null;
             this.loginWindow.userId = null;
             this.loginWindow.userInfo = null;
-            this.loginWindow.textboxMobile.Text = "Email";
+            this.loginWindow.textboxEmail.Text = "Email";
             this.loginWindow.Visibility = Visibility.Visible;
         }
 
@@ -216,8 +216,8 @@ namespace VallaLin
 
         private void ImageSetPanel_ButtonCopy_Click(object sender, RoutedEventArgs e)
         {
-            ImageSetPanel imp = (ImageSetPanel)(sender as Button).DataContext;
-            this.descriptionAction.textboxDescription.Text = imp.textTitle.Text;
+            ImageSetPanel imageSetPanel = (ImageSetPanel)(sender as Button).DataContext;
+            this.descriptionAction.textboxDescription.Text = imageSetPanel.textTitle.Text;
         }
 
         private void ImageSetPanel_DeleteOneButtonClick(object sender, RoutedEventArgs e)
@@ -373,10 +373,10 @@ namespace VallaLin
 
         private void LoadingConfigs()
         {
-            JObject j = RequestUtils.GetRenderModeConfig(this.loginWindow.userAccessToken);
+            JObject renderModeConfig = RequestUtils.GetRenderModeConfig(this.loginWindow.userAccessToken);
 
             JObject rhinoConfig = null;
-            foreach (JObject config in (JArray)j["plugin_configs"])
+            foreach (JObject config in (JArray)renderModeConfig["plugin_configs"])
             {
                 if (((string)((JObject)config)["name"]) == "rhino")
                 {
@@ -401,10 +401,10 @@ namespace VallaLin
                 }
             }
 
-            JObject[] render_style_configs = j["render_style_configs"].ToObject<JObject[]>();
+            JObject[] render_style_configs = renderModeConfig["render_style_configs"].ToObject<JObject[]>();
             this.sceneSelectorAction.RenderStyleConfigs = render_style_configs;
 
-            JObject[] sceneConfigsArr = j["scene_configs"].ToObject<JObject[]>();
+            JObject[] sceneConfigsArr = renderModeConfig["scene_configs"].ToObject<JObject[]>();
             this.sceneConfigs.Clear();
             foreach (JObject config in sceneConfigsArr)
             {
@@ -416,7 +416,7 @@ namespace VallaLin
 
             this.categories.Clear(); 
 
-            foreach (JObject config in (JArray)j["category_configs"])
+            foreach (JObject config in (JArray)renderModeConfig["category_configs"])
             {
                 Dictionary<string, string[]> configChildren = new Dictionary<string, string[]>();
 
@@ -736,11 +736,11 @@ namespace VallaLin
                 }
             }
 
-            string linearImageURL = null, segmentImageURL = null;
+            string lineartImageURL = null, segmentImageURL = null;
             if (Common.show_segmentation_option && this.segmentCaptureAction.UploadedImageUrl != null)
             {
                 segmentImageURL = this.segmentCaptureAction.UploadedImageUrl;
-                linearImageURL = this.lineartImageUploadedUrl;
+                lineartImageURL = this.lineartImageUploadedUrl;
             }
 
             if (this.screenCaptureAction.UploadedImageUrl == null)
@@ -760,7 +760,7 @@ namespace VallaLin
                 this.currentScenePanel.RenderModelApplicationScene,
                 this.sceneSelectorAction.CurrentRenderMode,
                 (string)((ComboBoxItem)this.sceneSelectorAction.comboRenderStyle.SelectedItem).Tag,
-                linearImageURL,
+                lineartImageURL,
                 segmentImageURL,
                 this.loginWindow.userAccessToken
                 );

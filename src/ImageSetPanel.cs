@@ -234,7 +234,7 @@ namespace VallaLin
 
                     foreach (JObject obj in _imagesJObjects)
                     {
-                        ImagePanel image = CreateImagePanelForPanelSet(obj, _width, i, ref task_status, ref task_finished);
+                        CreateImagePanelForPanelSet(obj, _width, i, ref task_status, ref task_finished);
                         i++;
 
                         Common.DispatcherHelper.DoEvents();

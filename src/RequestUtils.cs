@@ -146,8 +146,7 @@ namespace VallaLin
                 HttpWebResponse myResponse = (HttpWebResponse)hwr.GetResponse();
                 if(myResponse.StatusCode == HttpStatusCode.OK)
                 {
-                    JObject result = JObject.Parse(RequestUtils.GetStringFromHttpWebResponse(myResponse));
-                    return result;
+                    return JObject.Parse(RequestUtils.GetStringFromHttpWebResponse(myResponse));
                 }
                 else
                 {
@@ -182,8 +181,7 @@ namespace VallaLin
                 HttpWebResponse myResponse = (HttpWebResponse)hwr.GetResponse();
                 if(myResponse.StatusCode == HttpStatusCode.OK)
                 {
-                    JObject result = JObject.Parse(RequestUtils.GetStringFromHttpWebResponse(myResponse));
-                    return result;
+                    return JObject.Parse(RequestUtils.GetStringFromHttpWebResponse(myResponse));
                 }
                 else
                 {
@@ -209,8 +207,7 @@ namespace VallaLin
                 HttpWebResponse myResponse = (HttpWebResponse)hwr.GetResponse();
                 if(myResponse.StatusCode == HttpStatusCode.OK)
                 {
-                    JObject result = JObject.Parse(RequestUtils.GetStringFromHttpWebResponse(myResponse));
-                    return result;
+                    return JObject.Parse(RequestUtils.GetStringFromHttpWebResponse(myResponse));
                 }
                 else
                 {
@@ -253,8 +250,7 @@ namespace VallaLin
             postDataObject.Add("mobile", mobile);
             postDataObject.Add("scene", 1);
 
-            JObject response = RequestUtils.PostJObjectToUrl(Common.server_url + "/v1/auth/send-sms-code", postDataObject);
-            return response;
+            return RequestUtils.PostJObjectToUrl(Common.server_url + "/v1/auth/send-sms-code", postDataObject);
         }
         
         /// <summary>
@@ -526,8 +522,7 @@ namespace VallaLin
         {
             HttpWebRequest req = RequestUtils.HttpRequest(url, "GET");
             HttpWebResponse myResponse = (HttpWebResponse)req.GetResponse();
-            byte[] bytes = RequestUtils.GetBytesFromHttpWebResponse(myResponse);
-            return bytes;
+            return RequestUtils.GetBytesFromHttpWebResponse(myResponse);
         }
 
         /// <summary>
@@ -541,9 +536,9 @@ namespace VallaLin
             try
             {
                 stream = new MemoryStream(Bytes);
-                using (Bitmap streamBitmap = new Bitmap((Stream)stream))
+                using (Bitmap streamBitmap = new Bitmap(stream))
                 {
-                    return new Bitmap((Image)streamBitmap);
+                    return new Bitmap(streamBitmap);
                 }
             }
             catch (ArgumentNullException ex)

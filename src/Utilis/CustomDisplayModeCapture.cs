@@ -114,10 +114,6 @@ namespace VallaLin
                 }
                 return rhinoView.CaptureToBitmap(newMode);
             }
-            catch
-            {
-                throw;
-            }
             finally
             {
                 if (oldMode != rhinoView.ActiveViewport.DisplayMode)
@@ -305,11 +301,7 @@ namespace VallaLin
 
             var file = String.Format("{0}.EmbeddedResources.{1}", assemblyName, name);
 
-            var result = thisExe.GetManifestResourceStream(file);
-            if (result == null)
-                return null;
-
-            return result;
+            return thisExe.GetManifestResourceStream(file);
         }
 
         static public string GetResourceFile(string name)

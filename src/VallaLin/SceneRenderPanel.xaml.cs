@@ -236,8 +236,7 @@ namespace VallaLin
 
         private void ImageSetPanel_ImagesMouseDown(object sender, MouseButtonEventArgs e)
         {
-            ImageSetPanel imageSetPanel;
-            imageSetPanel = (ImageSetPanel)sender;
+            ImageSetPanel imageSetPanel = (ImageSetPanel)sender;
 
             if (imageSetPanel == null)
             {
@@ -252,8 +251,7 @@ namespace VallaLin
 
         private void ImageSetPanel_SetAsReferImageButtonsClick(object sender, RoutedEventArgs e)
         {
-            ImageSetPanel imageSetPanel;
-            imageSetPanel = (ImageSetPanel)sender;
+            ImageSetPanel imageSetPanel = (ImageSetPanel)sender;
 
             if (imageSetPanel == null)
             {
@@ -274,14 +272,12 @@ namespace VallaLin
 
         private void ImageSetPanel_DeleteAllButtonClick(object sender, RoutedEventArgs e)
         {
-            MessageBoxResult messageBoxResult;
-            messageBoxResult = MessageBox.Show("Are you sure to delete all images in this set?", "Caution", MessageBoxButton.YesNo);
+            MessageBoxResult messageBoxResult = MessageBox.Show("Are you sure to delete all images in this set?", "Caution", MessageBoxButton.YesNo);
             if (messageBoxResult != MessageBoxResult.Yes)
             {
                 return;
             }
-            ImageSetPanel imageSetPanel;
-            imageSetPanel = (ImageSetPanel)(sender as Button).Tag;
+            ImageSetPanel imageSetPanel = (ImageSetPanel)(sender as Button).Tag;
             if (imageSetPanel != null)
             {
                 this._stackpanel_right_main_modifying_flag = true;
@@ -378,26 +374,26 @@ namespace VallaLin
             JObject rhinoConfig = null;
             foreach (JObject config in (JArray)renderModeConfig["plugin_configs"])
             {
-                if (((string)((JObject)config)["name"]) == "rhino")
+                if ((string)config["name"] == "rhino")
                 {
-                    if (((JObject)config).ContainsKey("segmentation_enabled"))
+                    if (config.ContainsKey("segmentation_enabled"))
                     {
-                        bool? check = (bool?)(((JObject)config)["segmentation_enabled"]);
+                        bool? check = (bool?)config["segmentation_enabled"];
                         if (check.HasValue)
                         {
                             Common.show_segmentation_option = check.Value;
                         }
                     }
 
-                    if (((JObject)config).ContainsKey("tutorial_url"))
+                    if (config.ContainsKey("tutorial_url"))
                     {
-                        Common.help_url = ((string)config["tutorial_url"]);
+                        Common.help_url = (string)config["tutorial_url"];
                     }
-                    if (((JObject)config).ContainsKey("download_url"))
+                    if (config.ContainsKey("download_url"))
                     {
-                        Common.download_url = ((string)config["download_url"]);
+                        Common.download_url = (string)config["download_url"];
                     }
-                    rhinoConfig = (JObject)config;
+                    rhinoConfig = config;
                 }
             }
 
@@ -528,7 +524,7 @@ namespace VallaLin
                 if (this.waterfallLoader.CurrentPage > 0 && this.stackPaneRightMain.Children.Count > 0)
                 {
 
-                    lastPage = ((ImageSetPanel)this.stackPaneRightMain.Children[this.stackPaneRightMain.Children.Count - 1]);
+                    lastPage = (ImageSetPanel)this.stackPaneRightMain.Children[this.stackPaneRightMain.Children.Count - 1];
                     if (lastPage != null && lastPage.ImagesJObjects.Length > 0)
                     {
                         lastPageTaskId = (string)lastPage.ImagesJObjects[0]["task_id"];
@@ -548,8 +544,8 @@ namespace VallaLin
 
                 foreach (JObject item in this.waterfallLoader.next())
                 {
-                    currentTaskId = ((string)item.GetValue("task_id"));
-                    currentTask = ((JObject)item.GetValue("task"));
+                    currentTaskId = (string)item.GetValue("task_id");
+                    currentTask = (JObject)item.GetValue("task");
                     if (prevTaskId == null || prevTaskId != currentTaskId)
                     {
                         bool task_finished = IsCurrentTaskFinished(prevTask);
@@ -697,7 +693,7 @@ namespace VallaLin
 
         private void screenCaptureAction_ActionButtonClick(object sender, RoutedEventArgs e)
         {
-            this.screenCaptureAction.Image = (System.Drawing.Bitmap)ScreenCapture.Screenshot();
+            this.screenCaptureAction.Image = ScreenCapture.Screenshot();
             this.generateSegmentAndLinerImages();
         }
         private void imageUploadAction_ActionButtonClick(object sender, RoutedEventArgs e)
@@ -750,9 +746,9 @@ namespace VallaLin
             }
 
             JObject generateResult = RequestUtils.CreateRenderGeneration(this.screenCaptureAction.UploadedImageUrl,
-                this.sceneSelectorAction.sliderBackgroundSetting.Value * 1.0 / 100.0,
+                this.sceneSelectorAction.sliderBackgroundSetting.Value / 100.0,
                 this.imageUploadAction.UploadedImageUrl,
-                this.sceneSelectorAction.sliderStyleSetting.Value * 1.0 / 100.0,
+                this.sceneSelectorAction.sliderStyleSetting.Value / 100.0,
                 this.descriptionAction.Prompt,
                 this.descriptionAction.NegativePrompt,
                 this.moreSettingsAction.GenerateTotalImage,

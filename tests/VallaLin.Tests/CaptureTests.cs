@@ -47,7 +47,7 @@ namespace VallaLin.Tests
             Assert.Same(oldMode, viewport.DisplayMode);
             Assert.Equal(modeCount, DisplayModeDescription.GetDisplayModes().Length);
 
-            foreach (string name in new[] { "seg", "lineart" })
+            foreach (string name in new[] { CustomDisplayModeCapture.SegDiaplayModeName, CustomDisplayModeCapture.LineartDisplayModeName })
             {
                 DisplayModeDescription mode = DisplayModeDescription.GetDisplayMode(
                     DisplayModeDescription.ImportFromFile(CustomDisplayModeCapture.GetResourceFile(name + ".ini")));

@@ -387,11 +387,11 @@ namespace VallaLin
 
                     if (config.ContainsKey("tutorial_url"))
                     {
-                        Common.help_url = (string)config["tutorial_url"];
+                        Common.help_url = ((string)config["tutorial_url"]);
                     }
                     if (config.ContainsKey("download_url"))
                     {
-                        Common.download_url = (string)config["download_url"];
+                        Common.download_url = ((string)config["download_url"]);
                     }
                     rhinoConfig = config;
                 }
@@ -524,7 +524,7 @@ namespace VallaLin
                 if (this.waterfallLoader.CurrentPage > 0 && this.stackPaneRightMain.Children.Count > 0)
                 {
 
-                    lastPage = (ImageSetPanel)this.stackPaneRightMain.Children[this.stackPaneRightMain.Children.Count - 1];
+                    lastPage = ((ImageSetPanel)this.stackPaneRightMain.Children[this.stackPaneRightMain.Children.Count - 1]);
                     if (lastPage != null && lastPage.ImagesJObjects.Length > 0)
                     {
                         lastPageTaskId = (string)lastPage.ImagesJObjects[0]["task_id"];
@@ -544,8 +544,8 @@ namespace VallaLin
 
                 foreach (JObject item in this.waterfallLoader.next())
                 {
-                    currentTaskId = (string)item.GetValue("task_id");
-                    currentTask = (JObject)item.GetValue("task");
+                    currentTaskId = ((string)item.GetValue("task_id"));
+                    currentTask = ((JObject)item.GetValue("task"));
                     if (prevTaskId == null || prevTaskId != currentTaskId)
                     {
                         bool task_finished = IsCurrentTaskFinished(prevTask);
